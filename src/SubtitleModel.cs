@@ -69,7 +69,7 @@ namespace Kijio
         sw.WriteLine((i + 1).ToString());
         int endtime = List[i].start + List[i].length;
         // 61500 ms is written as "00:01:01,500".
-        sw.WriteLine(SecondsToTime(List[i].start / 1000) + "," + List[i].start % 1000 + " --> " + SecondsToTime(endtime / 1000) + "," + endtime % 1000);
+        sw.WriteLine(SecondsToTime(List[i].start / 1000) + "," + (List[i].start % 1000).ToString("000") + " --> " + SecondsToTime(endtime / 1000) + "," + (endtime % 1000).ToString("000"));
         sw.WriteLine(List[i].Text);
         sw.WriteLine();
       }
@@ -104,7 +104,7 @@ namespace Kijio
     {
       int offs = 0;
       foreach (Subtitle sub in List)
-        if (sub.start > offs)
+        if (sub.start + sub.length > offs)
           offs = sub.start + sub.length;
 
       // Appended subtitles start 500 ms after offs.
@@ -176,7 +176,7 @@ namespace Kijio
           // again as a subtitle, and the rate stays at 24.
           try
           {
-            rate = Convert.ToDouble(l.Remove(0, 6).Replace(".", ","));
+            rate = Convert.ToDouble(l.Remove(0, 6).Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
           }
           catch
           {
@@ -214,7 +214,7 @@ namespace Kijio
             string text = line.Remove(0, 4 + s.Length + e.Length);
             // Frames become milliseconds at the frame rate, e.g. frames 48 to 72 at rate 24 give
             // start 2000 and length 1000.
-            List.Add(new Subtitle(text.Replace("|", "\n"), (int)(Convert.ToInt32(s) / rate * 1000), (int)((Convert.ToInt32(e) - Convert.ToInt32(s)) / rate * 1000)));
+            List.Add(new Subtitle(text.Replace("|", "\n"), Offset + (int)(Convert.ToInt32(s) / rate * 1000), (int)((Convert.ToInt32(e) - Convert.ToInt32(s)) / rate * 1000)));
           }
           source.Close();
         }
