@@ -125,9 +125,10 @@ namespace Kijio
         List.Clear();
       if (ext == ".srt")
       {
+        StreamReader source = null;
         try
         {
-          StreamReader source = new StreamReader(FileName, GetEncoding(FileName), true);
+          source = new StreamReader(FileName, GetEncoding(FileName), true);
           while (!source.EndOfStream)
           {
             // The index line is read and discarded.
@@ -162,14 +163,17 @@ namespace Kijio
         }
         catch
         {
+          if (source != null)
+            source.Close();
           MessageBox.Show("An error occured while opening the subtitle file.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
       else if (ext == ".sub")
       {
+        StreamReader source = null;
         try
         {
-          StreamReader source = new StreamReader(FileName, GetEncoding(FileName), true);
+          source = new StreamReader(FileName, GetEncoding(FileName), true);
           double rate = 24;
           string l = source.ReadLine();
           // If the first line does not give a rate, the file is reopened so that line is read
@@ -220,6 +224,8 @@ namespace Kijio
         }
         catch
         {
+          if (source != null)
+            source.Close();
           MessageBox.Show("An error occured while opening the subtitle file.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
