@@ -88,7 +88,7 @@ namespace Kijio
       {
         e = false;
         foreach (Subtitle o in List)
-          if ((object)o != (object)s && (o.start + o.length >= s.start && o.start <= s.start + s.length))
+          if (o != s && (o.start + o.length >= s.start && o.start <= s.start + s.length))
           {
             e = true;
             break;
