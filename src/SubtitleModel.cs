@@ -136,19 +136,19 @@ namespace Kijio
             num = source.ReadLine();
             num = num.Replace(" --> ", "|");
             int start = TimeFromString(num.Split('|')[0]);
-            int length = TimeFromString(num.Split('|')[1]);
-            string k = "";
-            string key = "";
+            int end = TimeFromString(num.Split('|')[1]);
+            string line = "";
+            string text = "";
             // Text lines are joined with "\n" until a blank line or the end of the file.
             while (true)
             {
-              k = source.ReadLine();
-              if (k != null && k.Length > 0)
+              line = source.ReadLine();
+              if (line != null && line.Length > 0)
               {
-                if (key.Length > 0)
-                  key = key + "\n" + k;
+                if (text.Length > 0)
+                  text = text + "\n" + line;
                 else
-                  key += k;
+                  text += line;
               }
               else
               {
@@ -157,7 +157,7 @@ namespace Kijio
             }
             // SRT gives an end time, so length is end minus start, e.g. 1500 --> 3000 gives length
             // 1500.
-            List.Add(new Subtitle(key, (Offset + start), (length - start)));
+            List.Add(new Subtitle(text, (Offset + start), (end - start)));
           }
           source.Close();
         }
