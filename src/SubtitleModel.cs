@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Text;
 using System.IO;
 using System.Collections.Generic;
-using System.Drawing.Imaging;
 
 namespace Kijio
 {
