@@ -16,9 +16,9 @@ namespace Kijio
       try
       {
         byte[] buff = new byte[5];
-        FileStream rv = new FileStream(FileName, FileMode.Open);
-        rv.Read(buff, 0, 5);
-        rv.Close();
+        FileStream stream = new FileStream(FileName, FileMode.Open);
+        stream.Read(buff, 0, 5);
+        stream.Close();
         if (buff[0] == 0xEF && buff[1] == 0xBB && buff[2] == 0xBF)
           enc = Encoding.UTF8;
         else if (buff[0] == 0xFE && buff[1] == 0xFF)
